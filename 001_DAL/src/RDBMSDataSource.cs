@@ -1,0 +1,33 @@
+using System.Reflection;
+using System.Data.Common;
+using DAL.ConfigHandlers;
+
+namespace DAL
+{
+	public class RDBMSDataSource : DataSource
+	{
+		private DbConnection connection;
+		private DbServerSettingsSectionHandler conf;
+		public DbConnection Connection
+		{
+			get { return connection; }
+		}
+
+		public RDBMSDataSource(DbServerSettingsSectionHandler conf)
+		{
+			this.conf=conf;
+			connection = ((DbConnection)Assembly.GetAssembly(new System.Data.DataSet().GetType()).CreateInstance(conf.Class,false, BindingFlags.Default,null,new object[]{conf.ConnectionString},null,null));
+		}
+
+		public RDBMSDataSource(DbConnection connection)
+		{
+			this.connection = connection; 
+		}
+
+		public override object Clone()
+		{
+			return new RDBMSDataSource(conf);
+		}
+
+	}
+}
