@@ -3,7 +3,8 @@ using System.Collections;
 
 namespace Framework
 {
-	public enum CommandType {ModelCommand, ViewCommand, ControlCommand};
+	// Interpret and SYNC commands are handled by models, so they share ModelCommand's value.
+	public enum CommandType {ModelCommand, ViewCommand, ControlCommand, Init, CODE, HandlerClass, Interpret = ModelCommand, SYNC = ModelCommand};
 
 	/// <summary>
 	/// Summary description for Command.

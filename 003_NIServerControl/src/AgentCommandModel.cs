@@ -1,5 +1,4 @@
 using Framework;
-using Framework.commands;
 using DAL;
 
 namespace NIServerControl

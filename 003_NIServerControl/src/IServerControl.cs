@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using DAL;
 using Framework;
-using Framework.commands;
 using NIServerControl.Events;
 using NIServerControl.ConfigHandlers;
 using Mitenia2.Enums;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Net.Sockets;
 using DAL;
 using Framework;
-using Framework.commands;
 using Mitenia2;
 using Mitenia2.Enums;
 using Mitenia2.Events;

@@ -103,13 +103,13 @@ namespace MiteniaServer
             cmd = new Command(Assembly.GetExecutingAssembly(), CommandType.HandlerClass, "Job_LoadJobsFromConfig", null);
             schedControl.DoCommand(cmd);
             // Result must be a bool after this command, since a null result throws on unboxing.
-            // The scheduler starts even when loading reports an error; only the loaded event is
-            // skipped.
+            // The scheduler starts even when loading reports an error; the warning event is
+            // logged only then.
             bool jobAddError = (bool)cmd.Result;
 
             if (!jobAddError)
             {
-                ev = new MiteniaServerEvent("Mitenia2Server", Mitenia2.Enums.MiteniaEventTypes.SchedulerJobsLoaded, 0, versionNumber);
+                ev = new MiteniaServerEvent("Mitenia2Server", Mitenia2.Enums.MiteniaEventTypes.JobRegistrationWarning, 0, versionNumber);
                 logControl.Update(ev);
             }
 
@@ -156,7 +156,7 @@ namespace MiteniaServer
 
             versionNumber = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
-            MiteniaServerEvent ev = new MiteniaServerEvent("Mitenia2Server", Mitenia2.Enums.MiteniaEventTypes.MiteniaServerQ1, 0, versionNumber);
+            MiteniaServerEvent ev = new MiteniaServerEvent("Mitenia2Server", Mitenia2.Enums.MiteniaEventTypes.MiteniaServerStarted, 0, versionNumber);
             logControl.Update(ev);
 
             StartScheduler();
@@ -170,7 +170,7 @@ namespace MiteniaServer
             StopIServerControl();
             StopScheduler();
 
-            MiteniaServerEvent ev = new MiteniaServerEvent("Mitenia2Server", Mitenia2.Enums.MiteniaEventTypes.MiteniaServerQ2, 0, versionNumber);
+            MiteniaServerEvent ev = new MiteniaServerEvent("Mitenia2Server", Mitenia2.Enums.MiteniaEventTypes.MiteniaServerStopped, 0, versionNumber);
             logControl.Update(ev);
         }
 

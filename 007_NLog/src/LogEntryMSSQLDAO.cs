@@ -5,6 +5,10 @@ using DAL;
 
 namespace NLog
 {
+	public interface ILogEntryDAO
+	{
+	}
+
 	/// <summary>
 	/// Data access for the tLogEntry table; selects, inserts, updates and deletes all run through
 	/// the dbo.tLogEntrySP_* stored procedures.

@@ -5,6 +5,10 @@ using DAL;
 
 namespace NLog
 {
+	public interface ILogEntryTypeDAO
+	{
+	}
+
 	/// <summary>
 	/// Data access for the tLogEntryType table; selects, inserts, updates and deletes all run
 	/// through the dbo.tLogEntryTypeSP_* stored procedures.

@@ -24,7 +24,7 @@ namespace NIServerControl.Events
 				case MiteniaEventTypes.IS_AGENT_STATE_CHANGE: this.prio = -10; break;
 				case MiteniaEventTypes.IS_STATE_CHANGE: this.prio = -5; break;
 				case MiteniaEventTypes.IS_STARTUP: this.prio = 0; break;
-				case MiteniaEventTypes.IS_SHUTDOWN: this.prio = (result == EventResult.Error ? 5 : 0); break;
+				case MiteniaEventTypes.IS_SHUTDOWN: this.prio = (short)(result == EventResult.Error ? 5 : 0); break;
 				default: this.prio = -5; break;
 			}
 		}
