@@ -111,11 +111,17 @@ namespace DAL
 						}
 					}
 					FilterDataAdapter.SelectCommand.Transaction = this.Transaction;					
-					FilterDataAdapter.Fill(Table);
-					if(FilterDataAdapter.SelectCommand.CommandType == CommandType.Text)
+					try
 					{
-						//restore original (not destroy fluent api use feature)
-						FilterDataAdapter.SelectCommand.CommandText = originalSql;
+						FilterDataAdapter.Fill(Table);
+					}
+					finally
+					{
+						if(FilterDataAdapter.SelectCommand.CommandType == CommandType.Text)
+						{
+							//restore original (not destroy fluent api use feature), also when Fill fails
+							FilterDataAdapter.SelectCommand.CommandText = originalSql;
+						}
 					}
 				}
 				else
