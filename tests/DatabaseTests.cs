@@ -135,9 +135,14 @@ namespace Tests
             model.Load();
             Assert.Throws<IndexOutOfRangeException>(() => model.IsMiteniaLocked());
 
-            StandIn.Sql("INSERT INTO nutConfig (config_Lock) VALUES (@l)", "@l", true);
+            ConfigDS.nutConfigRow row = (ConfigDS.nutConfigRow)model.Table.NewRow();
+            row.config_Lock = true;
+            model.Table.Rows.Add(row);
+            model.Save();
+            model.Table.Clear();
             model.Load();
             Assert.True(model.IsMiteniaLocked());
+            Assert.Equal(true, StandIn.Sql("SELECT config_Lock FROM nutConfig"));
         }
 
         [Fact]
