@@ -110,6 +110,8 @@ namespace Tests
             {
                 Agent agent = new Agent();
                 Assert.Equal("OK", agent.Send("<Login><CenterID>" + center + "</CenterID><Password>0x0AFF</Password></Login>"));
+                // The answer comes from the agent's own threads, so it is in the server's list now.
+                Assert.Equal("PONG!", agent.Send("PING"));
                 return agent;
             }
 
@@ -234,10 +236,7 @@ namespace Tests
             {
                 IDictionary agents = (IDictionary)Field(Field(service, "iserverControl"), "agents");
                 using (Agent agent = Agent.LoggedIn(7))
-                {
-                    Assert.Equal("PONG!", agent.Send("PING"));
                     Assert.True(agents.Contains(7));
-                }
                 Assert.True(Eventually(() => (int)StandIn.Sql("SELECT count(*) FROM nutAgentOnline WHERE ao_center_UniId = 7") == 0));
                 Assert.True(Eventually(() => !agents.Contains(7)));
                 Assert.True(Logged(since, "Connection closed: Client disconnected"));

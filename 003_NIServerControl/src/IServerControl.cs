@@ -177,7 +177,8 @@ namespace NIServerControl
             {
                 key = k;
 
-                ta = agents[key];
+                // An agent that disconnected by itself meanwhile has already left the list.
+                if (!agents.TryGetValue(key, out ta)) continue;
 
                 cmd = new Command(this, CommandType.Interpret, "IS_Shutdown", null);
                 ta.DoCommand(cmd);
