@@ -43,6 +43,20 @@ namespace Tests
             return service;
         }
 
+        /// <summary>Runs test on a started service, and stops the service after it.</summary>
+        static void Running(Action<MiteniaServer.MiteniaServer> test)
+        {
+            MiteniaServer.MiteniaServer service = Start();
+            try
+            {
+                test(service);
+            }
+            finally
+            {
+                Call(service, "OnStop");
+            }
+        }
+
         /// <summary>Runs the service in an application domain of its own, with other settings.</summary>
         public class ServiceHost : MarshalByRefObject
         {
@@ -177,17 +191,12 @@ namespace Tests
             Assert.False(job.OnSchedule(new DateTime(2026, 1, 1, 7, 40, 0)));
 
             int since = LastLogId();
-            MiteniaServer.MiteniaServer service = Start();
-            try
+            Running(service =>
             {
                 job.LogControl = (IObserver)Field(service, "logControl");
                 job.Execute();
                 Assert.True(Logged(since, "Uptime: 0 days, 00:00"));
-            }
-            finally
-            {
-                Call(service, "OnStop");
-            }
+            });
         }
 
         [Fact]
@@ -196,8 +205,7 @@ namespace Tests
             AddAgent(5, DateTime.Now.AddHours(1));
             AddAgent(6, DateTime.Now.AddHours(-1));
             int since = LastLogId();
-            MiteniaServer.MiteniaServer service = Start();
-            try
+            Running(service =>
             {
                 using (Agent agent = new Agent())
                 {
@@ -219,11 +227,7 @@ namespace Tests
                     Assert.Null(agent.Send("<Login>"));
                     Assert.True(Logged(since, "Connection aborted: Invalid login XML"));
                 }
-            }
-            finally
-            {
-                Call(service, "OnStop");
-            }
+            });
         }
 
         [Fact]
@@ -231,8 +235,7 @@ namespace Tests
         {
             AddAgent(7, DateTime.Now.AddHours(1));
             int since = LastLogId();
-            MiteniaServer.MiteniaServer service = Start();
-            try
+            Running(service =>
             {
                 IDictionary agents = (IDictionary)Field(Field(service, "iserverControl"), "agents");
                 using (Agent agent = Agent.LoggedIn(7))
@@ -241,11 +244,7 @@ namespace Tests
                 Assert.True(Eventually(() => !agents.Contains(7)));
                 Assert.True(Logged(since, "Connection closed: Client disconnected"));
                 Assert.True(Logged(since, "Connection state changed: Disconnected"));
-            }
-            finally
-            {
-                Call(service, "OnStop");
-            }
+            });
         }
 
         [Fact]
@@ -253,8 +252,7 @@ namespace Tests
         {
             AddAgent(8, DateTime.Now.AddHours(1));
             AddAgent(9, DateTime.Now.AddHours(1));
-            MiteniaServer.MiteniaServer service = Start();
-            try
+            Running(service =>
             {
                 using (Agent first = Agent.LoggedIn(8))
                 using (Agent second = Agent.LoggedIn(9))
@@ -271,11 +269,7 @@ namespace Tests
                     }
                     Assert.Equal(0, StandIn.Sql("SELECT count(*) FROM nutAgentCommandQueue"));
                 }
-            }
-            finally
-            {
-                Call(service, "OnStop");
-            }
+            });
         }
 
         [Fact]
@@ -299,8 +293,7 @@ namespace Tests
         public void LogControlCommands()
         {
             int since = LastLogId();
-            MiteniaServer.MiteniaServer service = Start();
-            try
+            Running(service =>
             {
                 AbstractControl log = (AbstractControl)Field(service, "logControl");
                 Exception boom;
@@ -324,11 +317,7 @@ namespace Tests
                 Command reference = new Command(this, CommandType.ControlCommand, "NLog_GetReference", null);
                 log.DoCommand(reference);
                 Assert.Same(log, reference.Result);
-            }
-            finally
-            {
-                Call(service, "OnStop");
-            }
+            });
         }
     }
 }
