@@ -9,7 +9,7 @@ using SQLitePCL;
 namespace SqlServerStandIn;
 
 /// <summary>How a result column goes over TDS.</summary>
-enum ColumnType { TinyInt, SmallInt, Int, BigInt, Bit, Float, DateTime, NVarChar, VarBinary }
+enum ColumnType { SmallInt, Int, BigInt, Bit, Float, DateTime, NVarChar, VarBinary }
 
 class ResultSet
 {
@@ -174,7 +174,6 @@ class Session : IDisposable
         var values = rows.Select(r => r[column]).Where(v => v != DBNull.Value).ToList();
         if (declared.Contains("DATE") || declared.Contains("TIME")) return ColumnType.DateTime;
         if (declared.Contains("BIT")) return ColumnType.Bit;
-        if (declared.Contains("TINYINT")) return ColumnType.TinyInt;
         if (declared.Contains("SMALLINT")) return ColumnType.SmallInt;
         if (declared.Contains("INT"))
             return values.All(v => v is long l && l >= int.MinValue && l <= int.MaxValue) ? ColumnType.Int : ColumnType.BigInt;

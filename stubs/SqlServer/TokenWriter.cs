@@ -102,7 +102,6 @@ class TokenWriter
             UShort(0x0001); // nullable
             switch (set.Types[i])
             {
-                case ColumnType.TinyInt: Byte(0x26); Byte(1); break;
                 case ColumnType.SmallInt: Byte(0x26); Byte(2); break;
                 case ColumnType.Int: Byte(0x26); Byte(4); break;
                 case ColumnType.BigInt: Byte(0x26); Byte(8); break;
@@ -127,7 +126,6 @@ class TokenWriter
         }
         switch (type)
         {
-            case ColumnType.TinyInt: Byte(1); Byte((byte)Convert.ToInt64(v)); break;
             case ColumnType.SmallInt: Byte(2); UShort((short)Convert.ToInt64(v)); break;
             case ColumnType.Int: Byte(4); Int((int)Convert.ToInt64(v)); break;
             case ColumnType.BigInt: Byte(8); Long(Convert.ToInt64(v)); break;
@@ -179,10 +177,8 @@ static class ParameterValue
                 if (type == 0x6D) return length == 4 ? BinaryPrimitives.ReadSingleLittleEndian(v) : BinaryPrimitives.ReadDoubleLittleEndian(v);
                 if (type == 0x6F)
                 {
-                    DateTime date = length == 4
-                        ? BaseDate.AddDays(BinaryPrimitives.ReadUInt16LittleEndian(v)).AddMinutes(BinaryPrimitives.ReadUInt16LittleEndian(v.Slice(2)))
-                        : BaseDate.AddDays(BinaryPrimitives.ReadInt32LittleEndian(v))
-                            .AddTicks((long)Math.Round(BinaryPrimitives.ReadUInt32LittleEndian(v.Slice(4)) * (double)TimeSpan.TicksPerSecond / 300));
+                    DateTime date = BaseDate.AddDays(BinaryPrimitives.ReadInt32LittleEndian(v))
+                        .AddTicks((long)Math.Round(BinaryPrimitives.ReadUInt32LittleEndian(v.Slice(4)) * (double)TimeSpan.TicksPerSecond / 300));
                     return date.ToString(Engine.DateFormat, CultureInfo.InvariantCulture);
                 }
                 return length switch
@@ -193,11 +189,11 @@ static class ParameterValue
                     _ => BinaryPrimitives.ReadInt64LittleEndian(v),
                 };
             }
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD: // NVARCHAR, NCHAR, VARCHAR, CHAR, VARBINARY, BINARY
+            case 0xE7: case 0xA5: // NVARCHAR, VARBINARY
             {
                 int max = BinaryPrimitives.ReadUInt16LittleEndian(data.AsSpan(pos));
                 pos += 2;
-                if (type != 0xA5 && type != 0xAD) pos += 5; // collation
+                if (type == 0xE7) pos += 5; // collation
                 byte[] bytes;
                 if (max == 0xFFFF) bytes = ReadPlp(data, ref pos);
                 else
@@ -209,9 +205,9 @@ static class ParameterValue
                 }
                 return Decode(type, bytes);
             }
-            case 0x63: case 0x23: case 0x22: // NTEXT, TEXT, IMAGE
+            case 0x63: // NTEXT
             {
-                pos += type == 0x22 ? 4 : 9; // maximum length, collation
+                pos += 9; // maximum length, collation
                 int length = BinaryPrimitives.ReadInt32LittleEndian(data.AsSpan(pos));
                 pos += 4;
                 if (length == -1) return DBNull.Value;
@@ -227,9 +223,7 @@ static class ParameterValue
     static object Decode(byte type, byte[] bytes)
     {
         if (bytes == null) return DBNull.Value;
-        if (type == 0xE7 || type == 0xEF || type == 0x63) return Encoding.Unicode.GetString(bytes);
-        if (type == 0xA7 || type == 0xAF || type == 0x23) return Encoding.Latin1.GetString(bytes);
-        return bytes;
+        return type == 0xA5 ? bytes : Encoding.Unicode.GetString(bytes);
     }
 
     static byte[] ReadPlp(byte[] data, ref int pos)
