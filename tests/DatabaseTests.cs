@@ -23,17 +23,11 @@ namespace Tests
             return dao;
         }
 
-        static void AddAgent(int center, byte[] password, DateTime expiry)
-        {
-            StandIn.Sql("INSERT INTO nutAgentOnline (ao_center_UniId, ao_ControlPassword, ao_PasswordExpiry, ao_State) VALUES (@c, @p, @e, 'NEW')",
-                "@c", center, "@p", password, "@e", expiry);
-        }
-
         [Fact]
         public void AgentOnlineFilteredLoadUpdateAndDelete()
         {
-            AddAgent(105, new byte[] { 0x0A, 0xFF }, DateTime.Now.AddHours(1));
-            AddAgent(106, new byte[] { 0x0A, 0xFF }, DateTime.Now.AddHours(-1));
+            StandIn.AddAgent(105, new byte[] { 0x0A, 0xFF }, DateTime.Now.AddHours(1));
+            StandIn.AddAgent(106, new byte[] { 0x0A, 0xFF }, DateTime.Now.AddHours(-1));
             DataTable table = new AgentOnlineDS().nutAgentOnline;
             DAO dao = Dao(StandIn.Factory(), "AgentOnlineDAO", table);
 
@@ -57,7 +51,7 @@ namespace Tests
         [Fact]
         public void SavingARowThatIsGoneIsAConcurrencyError()
         {
-            AddAgent(107, new byte[] { 1 }, DateTime.Now.AddHours(1));
+            StandIn.AddAgent(107, new byte[] { 1 }, DateTime.Now.AddHours(1));
             DataTable table = new AgentOnlineDS().nutAgentOnline;
             DAO dao = Dao(StandIn.Factory(), "AgentOnlineDAO", table);
             dao.FilteredLoad("ao_center_UniId=107");

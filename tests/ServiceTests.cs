@@ -91,9 +91,7 @@ namespace Tests
 
         static void AddAgent(int center, DateTime expiry)
         {
-            StandIn.Sql("DELETE FROM nutAgentOnline WHERE ao_center_UniId = @c", "@c", center);
-            StandIn.Sql("INSERT INTO nutAgentOnline (ao_center_UniId, ao_ControlPassword, ao_PasswordExpiry, ao_State) VALUES (@c, 0x0AFF, @e, 'NEW')",
-                "@c", center, "@e", expiry);
+            StandIn.AddAgent(center, new byte[] { 0x0A, 0xFF }, expiry);
         }
 
         class Agent : IDisposable

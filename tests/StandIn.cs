@@ -56,6 +56,14 @@ namespace Tests
             }
         }
 
+        /// <summary>Replaces the nutAgentOnline row of a center.</summary>
+        public static void AddAgent(int center, byte[] password, DateTime expiry)
+        {
+            Sql("DELETE FROM nutAgentOnline WHERE ao_center_UniId = @c", "@c", center);
+            Sql("INSERT INTO nutAgentOnline (ao_center_UniId, ao_ControlPassword, ao_PasswordExpiry, ao_State) VALUES (@c, @p, @e, 'NEW')",
+                "@c", center, "@p", password, "@e", expiry);
+        }
+
         public void Dispose()
         {
             SqlConnection.ClearAllPools();
