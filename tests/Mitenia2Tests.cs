@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Web;
+using System.Web.SessionState;
 using Mitenia2;
 using Mitenia2.Enums;
 using MiteniaServer;
@@ -54,6 +57,59 @@ namespace Tests
         public void DateTime2SqlIsMonthDayYearWithPaddedMilliseconds()
         {
             Assert.Equal("3/7/2004 9:5:2.045", ConvertTools.DateTime2SQL(new DateTime(2004, 3, 7, 9, 5, 2, 45)));
+        }
+
+        class WebControl : AbstractControlWebservice
+        {
+            public WebControl() : base(null, null, null) { }
+            public SessionDispatcher Session { get { return GetSession(); } }
+        }
+
+        static HttpContext Request(string sessionId)
+        {
+            HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer(sessionId, new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            return context;
+        }
+
+        /// <summary>
+        /// Runs in an application domain of its own: under Mono, an HttpContext turns the settings
+        /// that the other tests read into a web application's. Returns what each request saw.
+        /// </summary>
+        public class WebRequests : MarshalByRefObject
+        {
+            public string Run()
+            {
+                // The shared dispatcher is set once, as NMainControl does without an HTTP session.
+                AbstractControlWebservice.SetSession(new SessionDispatcher(new Hashtable()));
+                WebControl control = new WebControl();
+                HttpContext first = Request("first"), second = Request("second");
+
+                HttpContext.Current = first;
+                control.Session.CenterID = 5;
+                control.Session.AuthCompleted = true;
+                string seen = control.Session.SessionId;
+                HttpContext.Current = second;
+                seen += " " + control.Session.SessionId + " " + control.Session.CenterID + " " + control.Session.AuthCompleted;
+                HttpContext.Current = first;
+                return seen + " " + control.Session.CenterID;
+            }
+        }
+
+        [Fact]
+        public void EachWebRequestHasItsOwnSession()
+        {
+            AppDomain domain = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                WebRequests requests = (WebRequests)domain.CreateInstanceAndUnwrap(typeof(WebRequests).Assembly.FullName, typeof(WebRequests).FullName);
+                Assert.Equal("first second -1 False 5", requests.Run());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]

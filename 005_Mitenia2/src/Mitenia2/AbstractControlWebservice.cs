@@ -2,20 +2,29 @@ using DAL;
 using Framework;
 using Mitenia2.Exceptions;
 using System.Collections;
+using System.Web;
 
 namespace Mitenia2
 {
 	public class AbstractControlWebservice : AbstractControl
 	{
 		/// <summary>
-		/// Shared by every instance and set at most once for the whole process.
+		/// Shared by every instance and set at most once for the whole process; used outside an
+		/// HTTP request only.
 		/// </summary>
 		private static SessionDispatcher session;
 
 		public AbstractControlWebservice(DAOFactory daoFactory, ModelFactory modelFactory, Hashtable controlModelSettings) : base(daoFactory, modelFactory, controlModelSettings)
 		{}
 
-        protected SessionDispatcher GetSession() { return session; }
+        /// <summary>
+        /// Each HTTP request gets a dispatcher over its own session, so users never share one.
+        /// </summary>
+        protected SessionDispatcher GetSession()
+        {
+            HttpContext context = HttpContext.Current;
+            return context != null ? new SessionDispatcher(context.Session) : session;
+        }
 
         public static void SetSession(SessionDispatcher value)
         { 

@@ -12,6 +12,7 @@ namespace Mitenia2
 	public class NMainControl : AbstractMainControl
 	{
         private static NMainControl instance;
+        private static readonly object instanceLock = new object();
 
 		protected NMainControl(DAOFactory daoFactory, ModelFactory modelFactory, ControlFactory controlFactory, HttpSessionState session) : base(daoFactory, modelFactory, controlFactory)
 		{
@@ -29,12 +30,15 @@ namespace Mitenia2
         /// </summary>
         public static NMainControl GetInstance(DAOFactory daoFactory, ModelFactory modelFactory, ControlFactory controlFactory, HttpSessionState session)
         {
-            if(NMainControl.instance == null)
+            // Locked, so two threads reaching this at once construct one instance.
+            lock(NMainControl.instanceLock)
             {
-                // Not locked, so two threads reaching this at once can each construct an instance.
-                NMainControl.instance = new NMainControl(daoFactory, modelFactory, controlFactory, session);
+                if(NMainControl.instance == null)
+                {
+                    NMainControl.instance = new NMainControl(daoFactory, modelFactory, controlFactory, session);
+                }
+                return NMainControl.instance;
             }
-            return NMainControl.instance;
         }
 
         public override void DoCommand(Command cmd)
