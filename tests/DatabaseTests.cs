@@ -155,10 +155,11 @@ namespace Tests
             {
                 types.BeginTransaction();
                 ds.tLogEntryType.Rows.Add(null, "tx-" + commit);
+                types.Save();
+                // The second table of the data set is edited after the first one was saved.
                 LogDS.tLogEntryRow row = ds.tLogEntry.NewtLogEntryRow();
                 row.logentry_Source = "tx-" + commit;
                 ds.tLogEntry.Rows.Add(row);
-                types.Save();
                 entries.Save();
                 if (commit) types.Commit(); else types.Rollback();
 
@@ -167,6 +168,16 @@ namespace Tests
                 Assert.Equal(expected, StandIn.Sql("SELECT count(*) FROM tLogEntry WHERE logentry_Source = @d", "@d", "tx-" + commit));
                 Assert.Equal(expected, ds.tLogEntry.Rows.Count);
             }
+        }
+
+        [Fact]
+        public void DaoOfADataSourceMadeFromAConnectionGetsItsClone()
+        {
+            StandIn.Sql("INSERT INTO tLogEntryType (logentrytype_Description) VALUES ('clone')");
+            DAOFactory factory = StandIn.Factory(new RDBMSDataSource(new SqlConnection(StandIn.Settings.ConnectionString)));
+            DataTable table = new LogDS().tLogEntryType;
+            Dao(factory, "LogEntryTypeDAO", table).Load();
+            Assert.Contains(table.Select(), r => (string)r["logentrytype_Description"] == "clone");
         }
 
         [Fact]

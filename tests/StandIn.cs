@@ -37,11 +37,11 @@ namespace Tests
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "mitenia-test-eventlog"));
         }
 
-        /// <summary>A DAO factory as MiteniaServer.Init builds it from the settings.</summary>
-        public static DAOFactory Factory()
+        /// <summary>A DAO factory as MiteniaServer.Init builds it from the settings, or over dataSource.</summary>
+        public static DAOFactory Factory(DataSource dataSource = null)
         {
             Hashtable daoSettings = (Hashtable)ConfigurationManager.GetSection("FrameworkConfigSectionGroup/DAOFactorySettingsGroup/" + Settings.Type + "DAOFactorySettings");
-            return DAOFactory.GetInstance("DAL.RDBMSDAOFactory", new RDBMSDataSource(Settings), daoSettings, "DAL");
+            return DAOFactory.GetInstance("DAL.RDBMSDAOFactory", dataSource ?? new RDBMSDataSource(Settings), daoSettings, "DAL");
         }
 
         /// <summary>Runs SQL on its own connection; args are name, value pairs.</summary>

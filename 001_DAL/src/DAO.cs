@@ -49,6 +49,13 @@ namespace DAL
 			{
 				changesDatasets.Add(this.table.DataSet,this.table.DataSet.GetChanges());
 			}
+			// A table first edited after the snapshot was taken adds its changes to it.
+			else
+			{
+				DataSet changes = (DataSet)changesDatasets[this.table.DataSet];
+				if(changes == null) changesDatasets[this.table.DataSet] = this.table.DataSet.GetChanges();
+				else if(changes.Tables[this.table.TableName].Rows.Count == 0 && this.table.GetChanges() != null) changes.Merge(this.table.GetChanges());
+			}
 		}
 		public virtual void BeginTransaction()
 		{

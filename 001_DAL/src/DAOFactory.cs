@@ -27,7 +27,7 @@ namespace DAL
 		}
 		public virtual DAO GetDAO(string name, bool cloneDataSource)
 		{
-			return (DAO)Assembly.GetCallingAssembly().CreateInstance(name);
+			return (DAO)Assembly.GetCallingAssembly().CreateInstance(name,false, BindingFlags.Default,null,new object[] {cloneDataSource ? dataSource.Clone() : dataSource},null,null);
 
 		}
 		public virtual DAO GetDAO(string name, string assembly, bool cloneDataSource)

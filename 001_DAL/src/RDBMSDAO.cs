@@ -102,15 +102,16 @@ namespace DAL
 
 						if(FilterDataAdapter.SelectCommand.Parameters.Contains("@filters"))
 						{
-							FilterDataAdapter.SelectCommand.Parameters["@filters"].Value = filterExpr;
+							FilterDataAdapter.SelectCommand.Parameters["@filters"].Value = filterExpr != null ? (object)filterExpr : DBNull.Value;
 						}
 
 						if(FilterDataAdapter.SelectCommand.Parameters.Contains("@sort"))
 						{
-							FilterDataAdapter.SelectCommand.Parameters["@sort"].Value = sortExpr;
+							FilterDataAdapter.SelectCommand.Parameters["@sort"].Value = sortExpr != null ? (object)sortExpr : DBNull.Value;
 						}
 					}
-					FilterDataAdapter.SelectCommand.Transaction = this.Transaction;					
+					// The shared transaction is used only on the connection it was begun on.
+					FilterDataAdapter.SelectCommand.Transaction = (this.Transaction != null && this.Transaction.Connection == FilterDataAdapter.SelectCommand.Connection) ? this.Transaction : null;
 					try
 					{
 						FilterDataAdapter.Fill(Table);
@@ -142,10 +143,10 @@ namespace DAL
 			lock(this.DataSource)
 			{
 				if (DataAdapter == null) throw new DataAdapterReferenceNotSetException();
-				if (DataAdapter.SelectCommand.Connection == null ||
-					DataAdapter.InsertCommand.Connection == null ||
-					DataAdapter.DeleteCommand.Connection == null ||
-					DataAdapter.UpdateCommand.Connection == null)
+				if (DataAdapter.SelectCommand?.Connection == null ||
+					DataAdapter.InsertCommand?.Connection == null ||
+					DataAdapter.DeleteCommand?.Connection == null ||
+					DataAdapter.UpdateCommand?.Connection == null)
 				{
 					throw new DataAdapterNotSetException();
 				}
@@ -153,7 +154,7 @@ namespace DAL
 			
 				base.Save();
 
-				if(Transaction != null)
+				if(Transaction != null && Transaction.Connection == ((RDBMSDataSource)this.DataSource).Connection)
 				{
 					if(dataAdapter.SelectCommand != null)dataAdapter.SelectCommand.Transaction = RDBMSDAO.transaction;
 					if(dataAdapter.InsertCommand != null)dataAdapter.InsertCommand.Transaction = RDBMSDAO.transaction;

@@ -24,9 +24,12 @@ namespace DAL
 			this.connection = connection; 
 		}
 
+		/// <summary>
+		/// A data source made from a connection clones that connection.
+		/// </summary>
 		public override object Clone()
 		{
-			return new RDBMSDataSource(conf);
+			return conf != null ? new RDBMSDataSource(conf) : new RDBMSDataSource((DbConnection)((System.ICloneable)connection).Clone());
 		}
 
 	}
