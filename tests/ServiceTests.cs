@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Configuration;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -242,6 +243,17 @@ namespace Tests
                 Assert.True(Eventually(() => !agents.Contains(7)));
                 Assert.True(Logged(since, "Connection closed: Client disconnected"));
                 Assert.True(Logged(since, "Connection state changed: Disconnected"));
+
+                // A second login of the center replaces the first connection, which the server
+                // closes; the new one stays listed until it leaves too.
+                AddAgent(7, DateTime.Now.AddHours(1));
+                using (Agent first = Agent.LoggedIn(7))
+                using (Agent second = Agent.LoggedIn(7))
+                {
+                    Assert.Null(first.Read());
+                    Assert.True(agents.Contains(7));
+                }
+                Assert.True(Eventually(() => !agents.Contains(7)));
             });
         }
 
@@ -285,6 +297,26 @@ namespace Tests
             Assert.True(Logged(since, "1 scheduler(s) stopped"));
             Assert.True(Logged(since, "Mitenia server stopped: 1.0.0.0"));
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", Port));
+        }
+
+        [Fact]
+        public void ListenerOnAPortInUseLogsItsErrorAndTheServiceStillStops()
+        {
+            TcpListener taken = new TcpListener(IPAddress.Loopback, Port);
+            taken.Start();
+            int since = LastLogId();
+            MiteniaServer.MiteniaServer service = new MiteniaServer.MiteniaServer();
+            try
+            {
+                Call(service, "OnStart", new object[] { new string[0] });
+                Assert.True(Eventually(() => (int)StandIn.Sql("SELECT count(*) FROM tLogEntry WHERE logentry_UniId > @id AND logentry_Message LIKE 'ISControl TCP listener cannot be started: %'", "@id", since) > 0));
+                Call(service, "OnStop");
+                Assert.True(Logged(since, "Mitenia server stopped: 1.0.0.0"));
+            }
+            finally
+            {
+                taken.Stop();
+            }
         }
 
         [Fact]

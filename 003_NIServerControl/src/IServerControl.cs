@@ -26,7 +26,7 @@ namespace NIServerControl
 
         /// <summary>
         /// Shared between the listener thread, command handlers and Update; guarded by locking on
-        /// itself in some places only.
+        /// itself.
         /// </summary>
         Dictionary<int, TAgentControl> agents;
         Thread listenerThread;
@@ -178,7 +178,10 @@ namespace NIServerControl
                 key = k;
 
                 // An agent that disconnected by itself meanwhile has already left the list.
-                if (!agents.TryGetValue(key, out ta)) continue;
+                lock (agents)
+                {
+                    if (!agents.TryGetValue(key, out ta)) continue;
+                }
 
                 cmd = new Command(this, CommandType.Interpret, "IS_Shutdown", null);
                 ta.DoCommand(cmd);
@@ -294,7 +297,12 @@ namespace NIServerControl
                             // existiert bereits")
                             // Abhilfe: Map-Insertion erlaubt
                             // das Ueberschreiben der Eintraege im Map.
-                            agents[(int)(cmd.Result)] = tac;
+                            // The old connection of a reconnected agent is shut down first, so that
+                            // its disconnect update removes it and not the new one.
+                            TAgentControl old;
+                            lock (agents) agents.TryGetValue((int)(cmd.Result), out old);
+                            if (old != null) old.DoCommand(new Command(this, CommandType.Interpret, "IS_Shutdown", null));
+                            lock (agents) agents[(int)(cmd.Result)] = tac;
 
                             // Registriere Command StartThreads (Initialisierung des Agents)
                             cmd = new Command(this, CommandType.Interpret, "Agent_StartThreads", null);
@@ -305,6 +313,15 @@ namespace NIServerControl
                     }
                     Thread.Sleep(100);
                 }
+            }
+            // The address is already in use, say: the listener cannot start.
+            catch (SocketException ex)
+            {
+                evt = new IServerControlEvent(this.ToString(),
+                    MiteniaEventTypes.ISControl_DoStartListener,
+                    IServerControlEvent.EventResult.Error,
+                    ex.Message);
+                refLogControl.Update(evt);
             }
             catch (ThreadAbortException ex)
             {
@@ -355,7 +372,7 @@ namespace NIServerControl
                 if (channelgState == TAgentModel.ChannelState.Disconnected)
                 {
                     // Versuche Entfernen aus Agentenliste
-                    agents.Remove(cid);
+                    lock (agents) agents.Remove(cid);
                 }
             }
             catch (InvalidCastException) { }

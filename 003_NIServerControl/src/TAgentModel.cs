@@ -142,7 +142,7 @@ namespace NIServerControl
 			
 			cmdDoc.AppendChild(mitenia);
 			cmdDoc.Save(cmdTxt);
-			this.sendBuffer.Enqueue(cmdTxt.ToString().Replace(Environment.NewLine, ""));
+			lock (this.sendBuffer) this.sendBuffer.Enqueue(cmdTxt.ToString().Replace(Environment.NewLine, ""));
 		}        
 
 		private void InitClient(TcpClient nc)
@@ -186,7 +186,8 @@ namespace NIServerControl
 					if(sendBuffer.Count > 0 && !nsClient.DataAvailable) {
 						lock (nsClient) 	// Ensure exactly one thread writes at a time (but doe not lock read operations)
 						{
-							string cmd = sendBuffer.Dequeue();
+							string cmd;
+							lock (sendBuffer) cmd = sendBuffer.Dequeue();
 							// One queued command per line; the agent reads up to the newline.
 							swClient.WriteLine(cmd);
 							swClient.Flush();
@@ -228,9 +229,8 @@ namespace NIServerControl
 				// Starts true because the timestamp was just taken; it turns false once 120 s pass
 				// without a PING.
 				bool ping_channel_alive = (DateTime.Now.Subtract(timestamp).TotalSeconds <= PING_TIMEOUT_SECONDS);
-				// Blocking polls with -1 wait until the socket is readable and writable before the
-				// loop starts.
-				bool poll_channel_alive = iClient.Client.Poll(-1, SelectMode.SelectRead) & iClient.Client.Poll(-1, SelectMode.SelectWrite);
+				// The same short poll as in the loop, so a silent agent still meets the ping timeout.
+				bool poll_channel_alive = iClient.Client.Poll(TIMEOUT_SECONDS, SelectMode.SelectRead);
 				bool read_info_available = nsClient.DataAvailable;
 				// A readable socket with no data means the peer closed, so the loop runs while
 				// data is pending or the socket is not readable.
@@ -243,19 +243,22 @@ namespace NIServerControl
 					{
 						lock (nsClient) 	// Ensure exactly one thread parses at a time (but doe not lock write operations)
 						{
-							// Concatenates every line already buffered into one message, so a PING
-							// anywhere after the first line is not seen.
+							// Concatenates every line already buffered into one message; a line
+							// starting with PING anywhere in it counts.
 							msg = srClient.ReadLine();					// Read multiple lines until no more data is available in
+							bool ping = msg != null && msg.StartsWith("PING");
 							while (nsClient.DataAvailable) 
 							{
-								msg += srClient.ReadLine();				// the receive buffer on the client read stream
+								string line = srClient.ReadLine();		// the receive buffer on the client read stream
+								msg += line;
+								ping = ping || (line != null && line.StartsWith("PING"));
 							}
 							if(msg != null)
 							{
-								if(msg.StartsWith("PING"))
+								if(ping)
 								{
-									// Only a message starting with PING resets the ping clock;
-									// other text is read and dropped.
+									// Only a PING line resets the ping clock; other text is read
+									// and dropped.
 									timestamp = DateTime.Now;
 									
 									this.swClient.WriteLine("PONG!");
@@ -309,7 +312,9 @@ namespace NIServerControl
 				if (this.Table.Rows.Count > 0)
 				{
 					this.Table.Rows[0].Delete();
-					this.Save();
+					// A row that another connection of the same login deleted first is gone already.
+					try { this.Save(); }
+					catch (DBConcurrencyException) { }
 				}
 				this.ChState = ChannelState.Disconnected;
 				// Reset after the Disconnected notification, so that event still carries the
@@ -365,6 +370,8 @@ namespace NIServerControl
 						this.NotifyAll(e);
 					}
 				}
+				// The agent closed before sending its login line.
+				else this.ShutdownClient();
 			} 
 			catch (XmlException)
 			{ 
