@@ -1,6 +1,9 @@
+using System;
 using System.Collections;
+using System.Threading;
 using Framework;
 using Mitenia2;
+using NScheduler;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,6 +53,35 @@ namespace Tests
 
             Assert.Throws<CommandNotHandledException>(() => main.DoCommand(cmd));
             Assert.Equal(2, cmd.Route.Count);
+        }
+
+        class FailingJob : IJob
+        {
+            public readonly ManualResetEvent Ran = new ManualResetEvent(false);
+            public IObserver LogControl { set { } }
+            public string Name { get { return "FailingJob"; } }
+            public bool OnSchedule(DateTime currentTime) { return true; }
+            public void Execute() { Ran.Set(); throw new InvalidOperationException("job failed"); }
+        }
+
+        [Fact]
+        public void JobThatThrowsIsLoggedAsAFailedRun()
+        {
+            FailingJob job = new FailingJob();
+            TJobControl control = new TJobControl(null, null, null);
+            control.Job = job;
+            control.Init();
+            RecordingObserver log = new RecordingObserver();
+            Hashtable args = new Hashtable();
+            args["LogControl_ref"] = log;
+            control.DoCommand(new Command(this, CommandType.HandlerClass, "Job_RegisterLogControl", args));
+            control.DoCommand(new Command(this, CommandType.HandlerClass, "Job_StartScheduler", null));
+            Assert.True(job.Ran.WaitOne(5000));
+            // The run thread logs the failure just after Execute throws.
+            Thread.Sleep(200);
+            control.DoCommand(new Command(this, CommandType.HandlerClass, "Job_StopScheduler", null));
+
+            Assert.Contains(log.Seen.ToArray(), e => ((NLog.AbstractEvent)e).ToMessage() == "FailingJob runthread cannot be stopped: job failed");
         }
 
         [Fact]

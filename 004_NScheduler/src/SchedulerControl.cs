@@ -87,13 +87,15 @@ namespace NScheduler
             TJobControl tJobControl;
             SchedulerControlEvent e;
             int count=0;
-            // Replaces any list from an earlier load without stopping those controls' threads.
+            // Replaces any list from an earlier load, after stopping those controls' threads.
+            if (this.jobs != null) this.StopSchedulers();
             this.jobs = new List<TJobControl>(this.myConfig.Count);
             e = new SchedulerControlEvent(this.ToString(), MiteniaEventTypes.REGISTER_JOBS_STARTED, myConfig.Count);
             this.refLogControl.Update(e);
             // Hashtable order is unspecified, so jobs are loaded in no guaranteed order.
             foreach (string s in myConfig.Values)
             {
+                j = null;
                 try
                 {
                     //NScheduler.UptimeJob, NScheduler
@@ -129,8 +131,7 @@ namespace NScheduler
                 }
                 catch (Exception ex)
                 {
-                    // j may still hold the job from the previous loop pass, so the logged name can
-                    // be wrong.
+                    // j is null unless the job was made, so a failure before that reports "<unknown>".
                     JobRegisteredEvent e1 = new JobRegisteredEvent(this.ToString(), j, JobRegisteredEvent.RegisterResult.Error, ex.Message);
                     this.refLogControl.Update(e1);
                     returnValue = false;

@@ -97,11 +97,12 @@ namespace NScheduler
             }
         }
         /// <summary>
-        /// Join waits until the ThreadAbortException handlers have logged. Always returns true.
+        /// Join waits until the ThreadAbortException handlers have logged. A thread that was never
+        /// started is left alone. Always returns true.
         /// </summary>
         private bool StopScheduler()
         {
-            if (this.schedThread != null)
+            if (this.schedThread != null && this.schedThread.IsAlive)
             {
                 this.schedThread.Abort();
                 this.schedThread.Join();
@@ -146,7 +147,7 @@ namespace NScheduler
             }
         }
         /// <summary>
-        /// Exceptions other than an abort are not caught here, so they escape on this thread.
+        /// An exception of the job is logged as a failed finish, so it does not end the process.
         /// </summary>
         private void TRunJob(object j)
         {
@@ -163,6 +164,11 @@ namespace NScheduler
             catch (ThreadAbortException ex)
             {
                 e = new RunThreadEvent(this.ToString(), MiteniaEventTypes.JOB_FINISHED, RunThreadEvent.EventResult.Success, ex.Message, this.job);
+                this.refLogControl.Update(e);
+            }
+            catch (Exception ex)
+            {
+                e = new RunThreadEvent(this.ToString(), MiteniaEventTypes.JOB_FINISHED, RunThreadEvent.EventResult.Error, ex.Message, this.job);
                 this.refLogControl.Update(e);
             }
         }
