@@ -124,7 +124,7 @@ INSERT INTO dbo.tLogEntry (logentry_logentrytype_UniId, logentry_Message, logent
 VALUES (@logentry_logentrytype_UniId, @logentry_Message, @logentry_Source, @logentry_SessionId, @logentry_Priority, @logentry_IpAddress, @logentry_center_UniId, @logentry_clienttype_UniId)
 GO
 
-CREATE PROCEDURE dbo.tLogEntrySP_Update @logentry_Date datetime, @logentry_logentrytype_UniId int, @logentry_Message ntext, @logentry_Source nvarchar(4000), @logentry_SessionId int, @logentry_Priority smallint, @logentry_IpAddress nvarchar(4000), @logentry_center_UniId int, @logentry_clienttype_UniId int, @Original_logentry_UniId int, @logentry_UniId int
+CREATE PROCEDURE dbo.tLogEntrySP_Update @logentry_Date datetime, @logentry_logentrytype_UniId int, @logentry_Message ntext, @logentry_Source nvarchar(4000), @logentry_SessionId nvarchar(4000), @logentry_Priority smallint, @logentry_IpAddress nvarchar(4000), @logentry_center_UniId int, @logentry_clienttype_UniId int, @Original_logentry_UniId int, @logentry_UniId int
 AS
 UPDATE dbo.tLogEntry SET logentry_Date = @logentry_Date, logentry_logentrytype_UniId = @logentry_logentrytype_UniId, logentry_Message = @logentry_Message, logentry_Source = @logentry_Source, logentry_SessionId = @logentry_SessionId, logentry_Priority = @logentry_Priority, logentry_IpAddress = @logentry_IpAddress, logentry_center_UniId = @logentry_center_UniId, logentry_clienttype_UniId = @logentry_clienttype_UniId
 WHERE logentry_UniId = @Original_logentry_UniId

@@ -80,7 +80,7 @@ namespace NLog
 			// store.
 			this.DataAdapter.UpdateCommand.Parameters.Add(new SqlParameter("@Original_logentry_UniId", SqlDbType.Int, 0, ParameterDirection.Input, 0, 0, "logentry_UniId", DataRowVersion.Original, false, null, "", "", ""));
 			this.DataAdapter.UpdateCommand.Parameters.Add(new SqlParameter("@logentry_UniId", SqlDbType.Int, 4, ParameterDirection.Input, 0, 0, "logentry_UniId", DataRowVersion.Current, false, null, "", "", ""));
-			this.DataAdapter.UpdateCommand.Parameters.Add(new SqlParameter("@logentry_SessionId", SqlDbType.Int, 4, ParameterDirection.Input, 0, 0, "logentry_SessionId", DataRowVersion.Current, false, null, "", "", ""));
+			this.DataAdapter.UpdateCommand.Parameters.Add(new SqlParameter("@logentry_SessionId", SqlDbType.NVarChar, 0, ParameterDirection.Input, 0, 0, "logentry_SessionId", DataRowVersion.Current, false, null, "", "", ""));
 			this.DataAdapter.UpdateCommand.Parameters.Add(new SqlParameter("@logentry_Priority", SqlDbType.SmallInt, 0, ParameterDirection.Input, 0, 0, "logentry_Priority", DataRowVersion.Current, false, null, "", "", ""));
 			this.DataAdapter.UpdateCommand.Parameters.Add(new SqlParameter("@logentry_IpAddress", SqlDbType.NVarChar, 0, ParameterDirection.Input, 0, 0, "logentry_IpAddress", DataRowVersion.Current, false, null, "", "", ""));
 			this.DataAdapter.UpdateCommand.Parameters.Add(new SqlParameter("@logentry_center_UniId", SqlDbType.Int, 0, ParameterDirection.Input, 0, 0, "logentry_center_UniId", DataRowVersion.Current, false, null, "", "", ""));
