@@ -8,16 +8,16 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 cd "$root"
-dotnet build -v q -nologo 006_MiteniaServer/src/MiteniaServer.csproj
+dotnet build -v q -nologo MiteniaServer/MiteniaServer.csproj
 dotnet build -v q -nologo stubs/SqlServer/SqlServer.csproj
 [ "${1:-}" = control ] && dotnet build -v q -nologo stubs/ServiceControl/ServiceControl.csproj
 mkdir -p run/eventlog
-# The port of the connection string in 006_MiteniaServer/src/App.config.
+# The port of the connection string in MiteniaServer/App.config.
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 run/mitenia.db db/schema.sql &
 standin=$!
 trap 'kill $standin' EXIT
 until (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null; do sleep 0.2; done
-cd 006_MiteniaServer/src/bin/Debug/net48
+cd MiteniaServer/bin/Debug/net48
 export MONO_EVENTLOG_TYPE="local:$root/run/eventlog"
 if [ "${1:-}" = control ]; then
   mono "$root/stubs/ServiceControl/bin/Debug/net48/ServiceControl.exe" MiteniaServer.exe
