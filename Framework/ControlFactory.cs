@@ -43,7 +43,7 @@ namespace Framework
 		{
 			AbstractControl control;
 			if(controlConf == null || !controlConf.ContainsKey(name))
-				throw new ControlNotFoundException("A kért control konfigurációs beállításai hiányoznak", name);
+				throw new ControlNotFoundException(ControlNotFoundException.CONTROL_CONFIG_NOT_FOUND, name);
 
 			// Same "TypeName,AssemblyName" format as ModelFactory. A value without a comma makes
 			// Substring throw.
@@ -55,7 +55,7 @@ namespace Framework
 			control = (AbstractControl)Assembly.Load(assemblyName).CreateInstance(controlName, false, BindingFlags.Default, null, new object[]{daoFactory, modelFactory, controlModelSettings}, null, null);
 
 			if(control == null)
-				throw new ControlNotFoundException("A control példányosítása sikertelen", name);
+				throw new ControlNotFoundException(ControlNotFoundException.CONTROL_NEW_FAILED, name);
 
 			return control;
 		}

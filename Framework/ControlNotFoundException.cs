@@ -10,7 +10,7 @@ namespace Framework
 			= "A control példányosítása sikertelen";
 
 		/// <summary>
-		/// The message is "msg: controlName". ControlFactory passes text equal to these constants.
+		/// The message is "msg: controlName". ControlFactory passes these constants.
 		/// </summary>
 		public ControlNotFoundException(string msg, string controlName)
 			: base(msg + ": " + controlName)

@@ -32,7 +32,7 @@ namespace Framework
 		{
 			AbstractModel model;
 			if(modelConf == null || !modelConf.ContainsKey(name))
-				throw new ModelNotFoundException("A kért model konfigurációs beállításai hiányoznak", name);
+				throw new ModelNotFoundException(ModelNotFoundException.MODEL_CONFIG_NOT_FOUND, name);
 
 			string modelName = ((string)modelConf[name]).Substring(0, ((string)modelConf[name]).IndexOf(","));
 			string assemblyName = ((string)modelConf[name]).Substring(((string)modelConf[name]).IndexOf(",")+ 1);
@@ -42,7 +42,7 @@ namespace Framework
 			model = (AbstractModel)Assembly.Load(assemblyName).CreateInstance(modelName, false, BindingFlags.Default, null, new object[]{daoFactory, this}, null, null);
 
 			if(model == null)
-				throw new ModelNotFoundException("A model példányosítása sikertelen", name);
+				throw new ModelNotFoundException(ModelNotFoundException.MODEL_NEW_FAILED, name);
 
 			return model;
 		}

@@ -10,7 +10,7 @@ namespace Framework
 			= "A model példányosítása sikertelen";
 
 		/// <summary>
-		/// The message is "msg: modelName". ModelFactory passes text equal to these constants.
+		/// The message is "msg: modelName". ModelFactory passes these constants.
 		/// </summary>
 		public ModelNotFoundException(string msg, string modelName)
 			: base(msg + ": " + modelName)
