@@ -18,11 +18,11 @@ namespace MiteniaServer
             // Event types not listed keep the priority set by the base constructor.
             switch ((MiteniaEventTypes)EventID)
             {
-                case MiteniaEventTypes.MiteniaServerStarted: prio = 0; break;
-                case MiteniaEventTypes.MiteniaServerStopped: prio = 0; break;
+                case MiteniaEventTypes.MiteniaServerStarted: prio = PRIO_NOTICE; break;
+                case MiteniaEventTypes.MiteniaServerStopped: prio = PRIO_NOTICE; break;
                 // Only a failed job registration is raised above the start and stop notices, which
                 // both get priority 0.
-                case MiteniaEventTypes.JobRegistrationWarning: prio = 5; break;
+                case MiteniaEventTypes.JobRegistrationWarning: prio = PRIO_ERR; break;
             }
 
             this.versionNumber = version;

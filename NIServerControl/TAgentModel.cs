@@ -204,7 +204,7 @@ namespace NIServerControl
 			catch (ThreadAbortException ex) 
 			{ 
 				TAgentModelEvent e = new TAgentModelEvent(this.ToString(), MiteniaEventTypes.IS_SHUTDOWN, this.centerId,
-					TAgentModelEvent.EventResult.Success, "Sender: " + ex.Message, this.ipAddress, -10);
+					TAgentModelEvent.EventResult.Success, "Sender: " + ex.Message, this.ipAddress, NLog.AbstractEvent.PRIO_DEBUG);
 				this.NotifyAll(e);
 			}
 			catch (Exception ex) 

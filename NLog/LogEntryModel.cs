@@ -122,7 +122,7 @@ namespace NLog
             lock(lockVar) {
                 // Exceptions have no session, address, center or client type, so empty strings and
                 // -1 are stored. The priority is fixed at 5.
-                LogSQL(EVENTID_EXCEPTION, e.Source, e.ToString(), "", 5,
+                LogSQL(EVENTID_EXCEPTION, e.Source, e.ToString(), "", AbstractEvent.PRIO_ERR,
                     "", -1, -1);
 
                 if (logSettings.EventLog == 1)

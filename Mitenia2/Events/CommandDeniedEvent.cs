@@ -20,7 +20,7 @@ namespace Mitenia2.Events
 		public CommandDeniedEvent(string src, SessionDispatcher session, string reason, Command cmd) : base(src, (int)MiteniaEventTypes.CommandDenied, session.SessionId, session.CenterID, session.ClientType, session.IpAddress)
 		{	
 			this.reason = reason;
-            this.prio = -5;
+            this.prio = PRIO_INFO;
             this.cmd = cmd;
             this.session = session;
 		}

@@ -19,7 +19,7 @@ namespace Mitenia2.Events
 		public ReferenceRegisteredEvent(string src, string referenceOf) : base(src, (int)MiteniaEventTypes.ReferenceRegistered, "", 0, 0, "")
 		{	
 			// Lowest priority among these events.
-			this.prio = -10;
+			this.prio = PRIO_DEBUG;
             this.referenceOf = referenceOf;
 		}
 		

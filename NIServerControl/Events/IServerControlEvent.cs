@@ -24,7 +24,7 @@ namespace NIServerControl.Events
             : base(src, (int)type, "", 0, 0, "")
         {
             // Every listener event gets priority 0.
-            prio = 0;
+            prio = PRIO_NOTICE;
             this.result = result;
             this.reason = reason;
         }

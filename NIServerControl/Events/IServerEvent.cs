@@ -16,7 +16,7 @@ namespace NIServerControl.Events
 		public IServerEvent(string src, MiteniaEventTypes type, int centerId, string reason, string ipAddress)
 			: base(src, (int)type, "", centerId, 0, ipAddress)
 		{
-			this.prio = -10;
+			this.prio = PRIO_DEBUG;
 			this.reason = reason;
 		}
 		override public string ToMessage()

@@ -21,11 +21,11 @@ namespace NIServerControl.Events
 		{
 			switch (type)
 			{
-				case MiteniaEventTypes.IS_AGENT_STATE_CHANGE: this.prio = -10; break;
-				case MiteniaEventTypes.IS_STATE_CHANGE: this.prio = -5; break;
-				case MiteniaEventTypes.IS_STARTUP: this.prio = 0; break;
-				case MiteniaEventTypes.IS_SHUTDOWN: this.prio = (short)(result == EventResult.Error ? 5 : 0); break;
-				default: this.prio = -5; break;
+				case MiteniaEventTypes.IS_AGENT_STATE_CHANGE: this.prio = PRIO_DEBUG; break;
+				case MiteniaEventTypes.IS_STATE_CHANGE: this.prio = PRIO_INFO; break;
+				case MiteniaEventTypes.IS_STARTUP: this.prio = PRIO_NOTICE; break;
+				case MiteniaEventTypes.IS_SHUTDOWN: this.prio = result == EventResult.Error ? PRIO_ERR : PRIO_NOTICE; break;
+				default: this.prio = PRIO_INFO; break;
 			}
 		}
 

@@ -19,7 +19,7 @@ namespace NScheduler.Events
         public JobRegisteredEvent(string src, IJob job, RegisterResult result, string reason)
             : base(src, (int)MiteniaEventTypes.JOB_ADDED, "", 0, 0, "")
         {
-            this.prio = -5;
+            this.prio = PRIO_INFO;
             this.job = job;
             this.result = result;
             this.reason = reason;

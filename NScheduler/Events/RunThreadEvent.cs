@@ -19,7 +19,7 @@ namespace NScheduler.Events
         public RunThreadEvent(string src, MiteniaEventTypes type, EventResult result, string reason, IJob job) 
             : base(src, (int)type, "", 0, 0, "") 
         {
-            this.prio = -5;
+            this.prio = PRIO_INFO;
             this.result = result;
             this.reason = reason;
             this.job = job;

@@ -18,17 +18,17 @@ namespace NScheduler.Events
             {
                 case MiteniaEventTypes.JOB_START:
                 case MiteniaEventTypes.REGISTER_JOBS_STARTED:
-                    prio = -10;
+                    prio = PRIO_DEBUG;
                     break;
                 case MiteniaEventTypes.JOBS_STARTED:
-                    prio = -5;
+                    prio = PRIO_INFO;
                     break;
                 case MiteniaEventTypes.REGISTER_JOBS_FINISHED:
-                    prio = 0;
+                    prio = PRIO_NOTICE;
                     break;
                 // JOB_STOP and JOBS_STOPPED take this branch and get -5.
                 default:
-                    prio = -5;
+                    prio = PRIO_INFO;
                     break;
             }
             this.howMany = howmany;

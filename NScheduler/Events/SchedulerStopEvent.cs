@@ -20,7 +20,7 @@ namespace NScheduler.Events
         public SchedulerStopEvent(string src, SchedulerStopResult result, string reason, IJob job) 
             : base(src, (int)MiteniaEventTypes.SCHEDULER_STOP, "", 0, 0, "") 
         {
-            this.prio = -5;
+            this.prio = PRIO_INFO;
             this.result = result;
             this.reason = reason;
             this.job = job;

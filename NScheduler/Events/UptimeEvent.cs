@@ -13,7 +13,7 @@ namespace NScheduler.Events
         public UptimeEvent(string src, string upTime)
             : base(src, (int)MiteniaEventTypes.UPTIME, "", 0, 0, "")
         {
-            this.prio = 0;
+            this.prio = PRIO_NOTICE;
             howMuch = upTime;
         }
         public override string ToMessage()
