@@ -46,8 +46,6 @@ namespace Framework
 		
 		public virtual void DoCommand(Command cmd)
 		{
-			bool beforeRetVal = false;
-
 			// Route.Count also counts the entries that models add. Once it equals the number of
 			// controls, the command goes no further and must already be handled.
 			if((controls != null) && (cmd.Route.Count == controls.Count))
@@ -61,8 +59,7 @@ namespace Framework
 				if(!cmd.Route.Contains(this))
 				{
 					cmd.AddRouteNode(this);
-					beforeRetVal = this.BeforeDoCommand(cmd);
-					if(beforeRetVal)
+					if(this.BeforeDoCommand(cmd))
 					{
 						// The command reaches the model only if BeforeDoCommand returned true and
 						// the type is ModelCommand. AfterDoCommand runs either way.

@@ -164,8 +164,6 @@ namespace Framework
 			this.BeforeDoCommand(cmd);
 
 			this.AfterDoCommand(cmd);
-
-			return;
 		}
 		
 		public virtual bool BeforeDoCommand(Command cmd)

@@ -39,8 +39,7 @@ namespace Mitenia2
                 i += 2;
             }
 
-            string ret = new string( chars );
-            return ret;
+            return new string( chars );
         }
 
         public static byte[] GetHash(string inputstr)
@@ -49,8 +48,7 @@ namespace Mitenia2
 
             // Hashes the UTF-16 bytes of the string, so the same text hashed as ASCII or UTF-8
             // gives a different SHA-1.
-            byte[] hash = provider.ComputeHash( Encoding.Unicode.GetBytes( inputstr ) );
-            return hash;
+            return provider.ComputeHash( Encoding.Unicode.GetBytes( inputstr ) );
         }
 	}
 }

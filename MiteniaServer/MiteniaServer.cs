@@ -105,9 +105,7 @@ namespace MiteniaServer
             // Result must be a bool after this command, since a null result throws on unboxing.
             // The scheduler starts even when loading reports an error; the warning event is
             // logged only then.
-            bool jobAddError = (bool)cmd.Result;
-
-            if (!jobAddError)
+            if (!(bool)cmd.Result)
             {
                 ev = new MiteniaServerEvent("Mitenia2Server", Mitenia2.Enums.MiteniaEventTypes.JobRegistrationWarning, 0, versionNumber);
                 logControl.Update(ev);

@@ -131,7 +131,7 @@ namespace NIServerControl
 
             // Delete only marks the row, so Rows.Count stays the same and indexing stays valid
             // during the loop.
-            for (int i = 0; i < (int)agentCommandModel.Table.Rows.Count; i++)
+            for (int i = 0; i < agentCommandModel.Table.Rows.Count; i++)
             {
                 AgentOnlineDS.nutAgentCommandQueueRow aoRow = (AgentOnlineDS.nutAgentCommandQueueRow)(agentCommandModel.Table.Rows[i]);
 
@@ -160,27 +160,23 @@ namespace NIServerControl
             List<int> closedIDs = new List<int>();
             Command cmd;
             TAgentControl ta;
-            int key;
 
             // Anfang thread-kritischer Bereich
             lock (agents)
             {
                 foreach (int k in agents.Keys)
                 {
-                    key = k;
-                    closedIDs.Add(key);
+                    closedIDs.Add(k);
                 }
             }
             //  Ende thread-kritischer Bereich
 
             foreach (int k in closedIDs)
             {
-                key = k;
-
                 // An agent that disconnected by itself meanwhile has already left the list.
                 lock (agents)
                 {
-                    if (!agents.TryGetValue(key, out ta)) continue;
+                    if (!agents.TryGetValue(k, out ta)) continue;
                 }
 
                 cmd = new Command(this, CommandType.Interpret, "IS_Shutdown", null);
@@ -341,7 +337,7 @@ namespace NIServerControl
 
         private void RegisterLogControl(IObserver log)
         {
-            refLogControl = (IObserver)log;
+            refLogControl = log;
 
             if (refLogControl != null)
             {
@@ -364,12 +360,12 @@ namespace NIServerControl
             try
             {
                 int cid = (int)((Hashtable)args)["IS_Agent_CenterID"];
-                TAgentModel.ChannelState channelgState =
+                TAgentModel.ChannelState channelState =
                     (TAgentModel.ChannelState)((Hashtable)args)["IS_Agent_State"];
 
                 // Only disconnects remove the entry; other states leave the map unchanged. Remove
                 // on a missing ID does nothing.
-                if (channelgState == TAgentModel.ChannelState.Disconnected)
+                if (channelState == TAgentModel.ChannelState.Disconnected)
                 {
                     // Versuche Entfernen aus Agentenliste
                     lock (agents) agents.Remove(cid);

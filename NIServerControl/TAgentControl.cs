@@ -47,9 +47,7 @@ namespace NIServerControl
         /// </summary>
         public override bool BeforeDoCommand(Command cmd)
         {
-            String cmdString = cmd.Cmd;
-
-            switch (cmdString)
+            switch (cmd.Cmd)
             {
                 case "IS_RegisterLogControl":
                     RegisterLogControl((IObserver)cmd.Args["LogControl_ref"]);
@@ -79,7 +77,7 @@ namespace NIServerControl
 
         private void RegisterLogControl(IObserver log)
         {
-            refLogControl = (IObserver)log;
+            refLogControl = log;
 
             if (refLogControl != null)
             {

@@ -44,7 +44,7 @@ namespace NIServerControl.Events
 		{
 			switch ((MiteniaEventTypes)EventID)
 			{
-				case MiteniaEventTypes.IS_AGENT_STATE_CHANGE: return (string)this.reason;
+				case MiteniaEventTypes.IS_AGENT_STATE_CHANGE: return this.reason;
 				case MiteniaEventTypes.IS_STARTUP:
 					return "Agent: " + this.reason;
 					
