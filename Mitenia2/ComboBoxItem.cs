@@ -13,10 +13,10 @@ namespace Mitenia2
 
         public int Value { get { return this.val; } }
 
-        public ComboBoxItem(string n, int v)
+        public ComboBoxItem(string name, int value)
         {
-            this.name = n;
-            this.val = v;
+            this.name = name;
+            this.val = value;
         }
 
         public override string ToString()

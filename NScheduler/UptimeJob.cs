@@ -38,10 +38,10 @@ namespace NScheduler
         {
             // Whole days plus the hour and minute parts of the same span, e.g. 1 day 3 h 5 min
             // gives "1 days, 03:05".
-            String s = Math.Floor(DateTime.Now.Subtract(this.startTime).TotalDays).ToString();
-            String s2 = DateTime.Now.Subtract(this.startTime).Hours.ToString().PadLeft(2, '0');
-            String s3 = DateTime.Now.Subtract(this.startTime).Minutes.ToString().PadLeft(2, '0');
-            UptimeEvent e = new UptimeEvent(this.ToString(), s + " days, " + s2 + ":" + s3);
+            String days = Math.Floor(DateTime.Now.Subtract(this.startTime).TotalDays).ToString();
+            String hours = DateTime.Now.Subtract(this.startTime).Hours.ToString().PadLeft(2, '0');
+            String minutes = DateTime.Now.Subtract(this.startTime).Minutes.ToString().PadLeft(2, '0');
+            UptimeEvent e = new UptimeEvent(this.ToString(), days + " days, " + hours + ":" + minutes);
             // Needs LogControl set before Execute, otherwise log is null.
             log.Update(e);
         }
